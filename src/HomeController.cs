@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,7 +15,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult Index() {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Web service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Web service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movies");
@@ -41,7 +42,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult MoviesSeen() {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movies/Seen");
@@ -71,7 +72,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult Search(SearchModel model) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movie/");
@@ -100,7 +101,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult MovieDetails(string movieId) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movie/Details/");
@@ -127,7 +128,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult AddMovie(string movieName) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/AddMovie/");
@@ -159,7 +160,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult DeleteMovie(string movieID) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movie/Details/");
@@ -186,7 +187,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult DeleteMovie(Movie model) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         //Build the URL to request the service
         urlGetReq.Append(serviceUrl);
@@ -220,7 +221,7 @@ namespace MoviesWebApp.Controllers {
     public ActionResult RateMovie(string movieId) {
       try {
         //Access the movies WCF REST service
-        string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+        string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
         StringBuilder urlGetReq = new StringBuilder();
         urlGetReq.Append(serviceUrl);
         urlGetReq.Append("/Movie/Details/");
@@ -248,7 +249,7 @@ namespace MoviesWebApp.Controllers {
       if (ModelState.IsValid) {
         try {
           //Access the movies WCF REST service
-          string serviceUrl = "http://movies.example/MoviesWS.svc"; //Service URL
+          string serviceUrl = ConfigurationManager.AppSettings["MoviesServiceUrl"]; //Service URL
           StringBuilder urlGetReq = new StringBuilder();
           urlGetReq.Append(serviceUrl);
           urlGetReq.Append("/RateMovie/?id=");

@@ -1,0 +1,1 @@
+<%@ Application Inherits="MoviesWebApp.MvcApplication" Language="C#" %>

@@ -1,0 +1,5 @@
+namespace MoviesWebApp.Models {
+  public class SearchModel {
+    public string MovieName { get; set; }
+  }
+}

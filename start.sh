@@ -5,10 +5,10 @@ set -e
 cd "$(dirname "$0")"
 dotnet build src/MoviesWebApp.csproj
 dotnet build stubs/MoviesWS/MoviesWS.csproj
+trap 'kill $pids 2>/dev/null' EXIT
+trap 'exit 130' INT TERM
 mono stubs/MoviesWS/bin/Debug/net48/MoviesWS.exe & pids=$!
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 & pids="$pids $!"
 nginx -p "$PWD" -c nginx.conf & pids="$pids $!"
-trap 'kill $pids 2>/dev/null' EXIT
-trap 'exit 130' INT TERM
 echo "Movies web app on http://127.0.0.1:8080/"
 wait

@@ -25,12 +25,10 @@ namespace MoviesWebApp.Controllers {
           using (StreamReader streamReader = new StreamReader(httpRes.GetResponseStream())) {
             httpResponse = streamReader.ReadToEnd();
           }
-          List<Movie> moviesnnnn = new List<Movie>();
-
           //Deserialize movies to display
-          moviesnnnn = JsonConvert.DeserializeObject<List<Movie>>(httpResponse);
+          List<Movie> movies = JsonConvert.DeserializeObject<List<Movie>>(httpResponse);
 
-          return View(moviesnnnn);
+          return View(movies);
         }
       } catch (Exception) {
         ViewBag.MensagemTitle = "Error in the service connection!";
@@ -52,12 +50,10 @@ namespace MoviesWebApp.Controllers {
           using (StreamReader streamReader = new StreamReader(httpRes.GetResponseStream())) {
             httpResponse = streamReader.ReadToEnd();
           }
-          List<Movie> moviesnnnn = new List<Movie>();
-
           //Deserialize movies to display
-          moviesnnnn = JsonConvert.DeserializeObject<List<Movie>>(httpResponse);
+          List<Movie> movies = JsonConvert.DeserializeObject<List<Movie>>(httpResponse);
 
-          return View(moviesnnnn);
+          return View(movies);
         }
       } catch (Exception) {
         ViewBag.MensagemTitle = "Error in the service connection!";

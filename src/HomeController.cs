@@ -80,9 +80,8 @@ namespace MoviesWebApp.Controllers {
             httpResponse = streamReader.ReadToEnd();
           }
           //Deserialize the returned information about the movies
-          Movie c = new Movie();
-          c = JsonConvert.DeserializeObject<Movie>(httpResponse);
-          if (c.Title != null) return View("Movie", c);
+          Movie movie = JsonConvert.DeserializeObject<Movie>(httpResponse);
+          if (movie.Title != null) return View("Movie", movie);
           ViewBag.MensagemTitle = "No results!";
           ViewBag.Mensagem = "There is no information about this movie.";
           return View("Mensagem");
@@ -109,9 +108,8 @@ namespace MoviesWebApp.Controllers {
             httpResponse = streamReader.ReadToEnd();
           }
           //Deserialize the returned information about the movie
-          Movie c = new Movie();
-          c = JsonConvert.DeserializeObject<Movie>(httpResponse);
-          return View(c);
+          Movie movie = JsonConvert.DeserializeObject<Movie>(httpResponse);
+          return View(movie);
         }
       } catch (Exception) {
         ViewBag.MensagemTitle = "Error in the service connection!";
@@ -168,9 +166,8 @@ namespace MoviesWebApp.Controllers {
             httpResponse = streamReader.ReadToEnd();
           }
           //Deserialize the returned information
-          Movie res = new Movie();
-          res = JsonConvert.DeserializeObject<Movie>(httpResponse);
-          return View(res);
+          Movie movie = JsonConvert.DeserializeObject<Movie>(httpResponse);
+          return View(movie);
         }
       } catch (Exception) {
         ViewBag.MensagemTitle = "Error in the service connection!";
@@ -229,9 +226,8 @@ namespace MoviesWebApp.Controllers {
             httpResponse = streamReader.ReadToEnd();
           }
           //Deserialize the returned information
-          Movie c = new Movie();
-          c = JsonConvert.DeserializeObject<Movie>(httpResponse);
-          return View(c);
+          Movie movie = JsonConvert.DeserializeObject<Movie>(httpResponse);
+          return View(movie);
         }
       } catch (Exception) {
         ViewBag.MensagemTitle = "Error in the service connection!";

@@ -49,7 +49,7 @@ namespace MoviesWS {
         case "Movies":
           return arg == "Seen" ? seen : toSee;
         case "Movie":
-          if (p.Length > 2 && p[1] == "Details") return (object)movie ?? new object();
+          if (p.Length > 2 && p[1] == "Details") return movie ?? new object();
           return title == null ? new object() : new Movie { Title = title };
         case "AddMovie":
           if (title == null) return false;
